@@ -12,7 +12,7 @@ namespace CALLAREL.PhotoTag.Dto
         public void FromEntity(Domain.AppUser entity, params string[] includes)
         {
             string provider = ((AuthOrgin)entity.Orgin).ToString();
-            if (provider.Equals(AuthOrgin.ePhoto.ToString(), StringComparison.CurrentCultureIgnoreCase))
+            if (provider.Equals(AuthOrgin.Native.ToString(), StringComparison.CurrentCultureIgnoreCase))
             {
                 provider = "ePhotoBox";
             }    

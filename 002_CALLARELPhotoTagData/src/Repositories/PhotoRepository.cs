@@ -157,7 +157,7 @@ namespace CALLAREL.PhotoTag.Data.Repositories
                                 results.PhotoTagEntities = results.PhotoTagEntities.ToList();
                                 break;
                             }
-                        case SearchType.Tag:
+                        case SearchType.Exact:
                             {
                                 pagingCriteria.SortBy = "DateTaken";
                                 pagingCriteria.SortDirection = "DESC";

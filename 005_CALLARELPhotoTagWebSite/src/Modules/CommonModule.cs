@@ -14,9 +14,8 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
         public CommonModule(IWebSiteConfiguration webConfiguration, IWebRepositoryManager repositoryManager)
         {
             this._webConfig = webConfiguration.Section;
-            // includeDeleted is set here, so any exclusion of inactive photos in the stats route
-            // depends on GetActiveRecordCount.
-            this._photoRepository = repositoryManager.GetRepository<Data.Repositories.PhotoRepository, Photo>(loadRelatedData: false, trackChanges: true, includeDeleted: true);
+            // The stats route counts only web-ready photos, through GetActiveRecordCount.
+            this._photoRepository = repositoryManager.GetRepository<Data.Repositories.PhotoRepository, Photo>(false, true, true);
 
             //  Get Application Stats
             this.Get["/api/stats"] = parameters =>
@@ -56,7 +55,7 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
                 // from it.
                 clientConfig.IsMobile = this.IsMobileRequest();
 
-                foreach (SlideSpeed sSpeed in this._webConfig.SlideSpeeds)
+                foreach (CALLAREL.PhotoTag.SlideSpeed sSpeed in this._webConfig.SlideSpeeds)
                 {
                     // Name is filled from Label as well, so the client sees identical Label and
                     // Name for each speed.

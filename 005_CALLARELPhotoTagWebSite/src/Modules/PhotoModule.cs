@@ -1,7 +1,7 @@
 using Nancy;
 using Nancy.ModelBinding;
 using Nancy.Security;
-using PhotoTag.WebSite.Models;
+using CALLAREL.PhotoTag.WebSite.Models;
 using CALLAREL.PhotoTag.Data.Helpers;
 using CALLAREL.PhotoTag.Data.Interfaces;
 using CALLAREL.PhotoTag.Data.Repositories;
@@ -20,13 +20,14 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
         IPhotoRepository _photoRepository;
         ITagRepository _tagRepository;
 
-        public PhotoModule(IWebSiteConfiguration webConfiguration, IWebRepositoryManager repositoryManager)
+        public PhotoModule(IWebSiteConfiguration webConfiguration, IServiceConfiguration2 serviceConfiguration, IWebRepositoryManager repositoryManager)
         {
             // This checks incoming requests for authentication
             if (webConfiguration.Section.RequireLogin)
                 this.RequiresAuthentication();
 
             _photoRepository = repositoryManager.GetRepository<PhotoRepository, Photo>(false, true, true);
+            _photoRepository.SearchNoiseWords = serviceConfiguration.SearchNoiseWords;
             _tagRepository = repositoryManager.GetRepository<TagRepository, Tag>(false, true, true);
 
 
@@ -134,7 +135,7 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
                     PagingCriteria paging = new PagingCriteria { StartRecord = start, TakeCount = count, SortBy = "DateTaken", SortDirection = "DESC" };
 
                     Expression<Func<Photo, bool>> criteria = PredicateBuilder.True<Photo>();
-                    PredicateBuilder.And<Photo>(criteria, p => p.WebFilesReady == true);
+                    criteria = PredicateBuilder.And<Photo>(criteria, p => p.WebFilesReady == true);
 
                     var result = _photoRepository.Find(criteria, paging);
 
@@ -174,8 +175,11 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
             Put["/api/photos/{photoId}/tags"] = parameters =>
             {
                 var tags = this.Bind<List<Dto.Tag>>("Photos");
+                int photoId = parameters.photoId;
 
-                HttpStatusCode ResultCode = HttpStatusCode.Accepted;
+                var result = _tagRepository.UpdatePhotoTags(new List<int> { photoId }, tags.Select(t => t.Id).ToList(), new List<int>());
+
+                HttpStatusCode ResultCode = result.NoErrors ? HttpStatusCode.Accepted : HttpStatusCode.InternalServerError;
 
                 return ResultCode;
             };
@@ -199,7 +203,7 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
 
             if (DateTime.TryParse(keywords, out adate))
             {
-                type = SearchType.Dates;
+                type = SearchType.Date;
                 dates[0] = keywords;
                 dates[1] = adate.AddMonths(1).AddMinutes(-1).ToShortDateString(); ;
             }
@@ -234,7 +238,7 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
             if (dates[0] != null || dates[1] != null)
             {
                 keywords = string.Format("{0}-{1}", dates[0] ?? "", dates[1] ?? "");
-                type = SearchType.Dates;
+                type = SearchType.Date;
             }
 
             return keywords;
