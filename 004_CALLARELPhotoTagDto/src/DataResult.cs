@@ -43,11 +43,14 @@ namespace CALLAREL.PhotoTag.Dto
 
         public void FromRepositoryResultSingle(RepositoryResultSingle<T1> resultSingle, params string[] includes)
         {
-            T2 dto = typeof(T2).IsValueType ? new T2() : Activator.CreateInstance<T2>();
+            if (resultSingle.HasValue)
+            {
+                T2 dto = typeof(T2).IsValueType ? new T2() : Activator.CreateInstance<T2>();
 
-            dto.FromEntity(resultSingle.Entity, includes);
+                dto.FromEntity(resultSingle.Entity, includes);
 
-            Data = dto;
+                Data = dto;
+            }
             NoErrors = resultSingle.NoErrors;
             Message = resultSingle.Message;
         }
