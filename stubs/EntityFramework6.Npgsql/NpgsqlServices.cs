@@ -12,23 +12,13 @@ namespace Npgsql
     {
         public static NpgsqlServices Instance { get; } = new NpgsqlServices();
 
-        // Set EF6_NPGSQL_TRACE=1 to print every command tree and the SQL made from it to stderr.
-        static readonly bool Trace = Environment.GetEnvironmentVariable("EF6_NPGSQL_TRACE") == "1";
-
         NpgsqlServices() { }
 
         protected override DbCommandDefinition CreateDbCommandDefinition(DbProviderManifest providerManifest, DbCommandTree commandTree)
         {
             if (commandTree == null) throw new ArgumentNullException(nameof(commandTree));
-            if (Trace) Console.Error.WriteLine("-- EF6 Npgsql tree:\n" + commandTree);
             var command = new NpgsqlCommand();
             command.CommandText = new SqlGenerator(command).Generate(commandTree);
-            if (Trace)
-            {
-                Console.Error.WriteLine("-- SQL: " + command.CommandText);
-                foreach (NpgsqlParameter p in command.Parameters)
-                    Console.Error.WriteLine("--   @" + p.ParameterName + " " + p.NpgsqlDbType + " = " + (p.Value is DBNull || p.Value == null ? "NULL" : p.Value));
-            }
             return CreateCommandDefinition(command);
         }
 

@@ -129,8 +129,7 @@ public class DefaultNancyBootstrapper : INancyBootstrapper
     Response Route(NancyContext context, TinyIoCContainer requestContainer)
     {
         var request = context.Request;
-        var match = Match(request.Method, request.RawPath, out var parameters)
-            ?? (request.Method == "HEAD" ? Match("GET", request.RawPath, out parameters) : null);
+        var match = Match(request.Method, request.RawPath, out var parameters);
         if (match == null) return HttpStatusCode.NotFound;
 
         var module = CreateModule(match.ModuleType, requestContainer, context);

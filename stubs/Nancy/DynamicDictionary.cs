@@ -57,17 +57,8 @@ public class DynamicDictionaryValue : DynamicObject
 
     public static implicit operator string(DynamicDictionaryValue v) => v?.ToString();
     public static implicit operator int(DynamicDictionaryValue v) => v.As<int>();
-    public static implicit operator long(DynamicDictionaryValue v) => v.As<long>();
     public static implicit operator bool(DynamicDictionaryValue v) => v.As<bool>();
     public static implicit operator Guid(DynamicDictionaryValue v) => v.As<Guid>();
-    public static implicit operator DateTime(DynamicDictionaryValue v) => v.As<DateTime>();
-    public static implicit operator double(DynamicDictionaryValue v) => v.As<double>();
-    public static implicit operator decimal(DynamicDictionaryValue v) => v.As<decimal>();
-    public static implicit operator int?(DynamicDictionaryValue v) => v.As<int?>();
-    public static implicit operator long?(DynamicDictionaryValue v) => v.As<long?>();
-    public static implicit operator bool?(DynamicDictionaryValue v) => v.As<bool?>();
-    public static implicit operator Guid?(DynamicDictionaryValue v) => v.As<Guid?>();
-    public static implicit operator DateTime?(DynamicDictionaryValue v) => v.As<DateTime?>();
 }
 
 // Converts query/form strings and JSON values (dictionaries, arrays, numbers) to a target type.

@@ -77,7 +77,6 @@ public class NancyHost : IDisposable
                 else if (!header.Key.Equals("Content-Length", StringComparison.OrdinalIgnoreCase)) output.AddHeader(header.Key, header.Value);
             }
             foreach (var cookie in response.Cookies) output.Headers.Add("Set-Cookie", cookie.ToString());
-            if (request.Method == "HEAD") body = new byte[0];
             output.ContentLength64 = body.Length;
             output.OutputStream.Write(body, 0, body.Length);
         }
@@ -94,12 +93,8 @@ public class NancyHost : IDisposable
         if (Uri.TryCreate(raw, UriKind.Absolute, out var absolute) && raw.Contains("://")) raw = absolute.PathAndQuery;
         var q = raw.IndexOf('?');
         var path = q < 0 ? raw : raw.Substring(0, q);
-        var basePath = _baseUris.Select(u => u.AbsolutePath.TrimEnd('/'))
-            .FirstOrDefault(b => b.Length > 0 && path.StartsWith(b + "/", StringComparison.OrdinalIgnoreCase)) ?? "";
-
         var headers = source.Headers.AllKeys.ToDictionary(k => k, k => (IEnumerable<string>)new[] { source.Headers[k] }, StringComparer.OrdinalIgnoreCase);
-        var url = new Url { Scheme = source.Url.Scheme, HostName = source.Url.Host, Port = source.Url.Port, BasePath = basePath };
-        return new Request(source.HttpMethod, path.Substring(basePath.Length), q < 0 ? "" : raw.Substring(q + 1), headers,
-            source.HasEntityBody ? source.InputStream : null, source.RemoteEndPoint?.Address.ToString() ?? "", url);
+        return new Request(source.HttpMethod, path, q < 0 ? "" : raw.Substring(q + 1), headers,
+            source.HasEntityBody ? source.InputStream : null, source.RemoteEndPoint?.Address.ToString() ?? "");
     }
 }

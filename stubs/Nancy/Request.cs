@@ -20,31 +20,21 @@ public class NancyContext
 
 public class Url
 {
-    public string Scheme { get; set; } = "http";
-    public string HostName { get; set; } = "localhost";
-    public int? Port { get; set; }
-    public string BasePath { get; set; } = "";
     public string Path { get; set; } = "/";
     public string Query { get; set; } = "";
-
-    public override string ToString() => Scheme + "://" + HostName + (Port.HasValue ? ":" + Port : "") + BasePath + Path + Query;
 }
 
 public class RequestHeaders
 {
     readonly Dictionary<string, string[]> _headers = new(StringComparer.OrdinalIgnoreCase);
 
-    // Comma-separated values are split into entries (as for X-Forwarded-For), except in User-Agent and Cookie.
     public RequestHeaders(IDictionary<string, IEnumerable<string>> headers)
     {
         foreach (var h in headers ?? new Dictionary<string, IEnumerable<string>>())
-            _headers[h.Key] = h.Key.Equals("User-Agent", StringComparison.OrdinalIgnoreCase) || h.Key.Equals("Cookie", StringComparison.OrdinalIgnoreCase)
-                ? h.Value.ToArray()
-                : h.Value.SelectMany(v => v.Split(',')).Select(v => v.Trim()).Where(v => v.Length > 0).ToArray();
+            _headers[h.Key] = h.Value.ToArray();
     }
 
     public IEnumerable<string> this[string name] => _headers.TryGetValue(name, out var values) ? values : new string[0];
-    public IEnumerable<string> Keys => _headers.Keys;
     public string UserAgent => string.Join(", ", this["User-Agent"]);
     public string ContentType => this["Content-Type"].FirstOrDefault() ?? "";
 }
@@ -55,15 +45,13 @@ public class Request
 
     // path is the raw (still URL-encoded) path; the body is copied so it can be read more than once.
     public Request(string method, string path, string queryString = "", IDictionary<string, IEnumerable<string>> headers = null,
-        Stream body = null, string userHostAddress = "127.0.0.1", Url url = null)
+        Stream body = null, string userHostAddress = "127.0.0.1")
     {
         Method = (method ?? "GET").ToUpperInvariant();
         RawPath = string.IsNullOrEmpty(path) ? "/" : path;
         Path = Uri.UnescapeDataString(RawPath);
         queryString = (queryString ?? "").TrimStart('?');
-        Url = url ?? new Url();
-        Url.Path = RawPath;
-        Url.Query = queryString.Length > 0 ? "?" + queryString : "";
+        Url = new Url { Path = RawPath, Query = queryString.Length > 0 ? "?" + queryString : "" };
         Headers = new RequestHeaders(headers);
         UserHostAddress = userHostAddress;
 

@@ -15,12 +15,9 @@ namespace Nancy;
 
 public enum HttpStatusCode
 {
-    Continue = 100, OK = 200, Created = 201, Accepted = 202, NoContent = 204, PartialContent = 206,
-    MovedPermanently = 301, Found = 302, SeeOther = 303, NotModified = 304, TemporaryRedirect = 307,
-    BadRequest = 400, Unauthorized = 401, Forbidden = 403, NotFound = 404, MethodNotAllowed = 405, NotAcceptable = 406,
-    RequestTimeout = 408, Conflict = 409, Gone = 410, PreconditionFailed = 412, RequestEntityTooLarge = 413,
-    UnsupportedMediaType = 415, UnprocessableEntity = 422,
-    InternalServerError = 500, NotImplemented = 501, BadGateway = 502, ServiceUnavailable = 503, GatewayTimeout = 504
+    OK = 200, Accepted = 202, SeeOther = 303,
+    BadRequest = 400, Unauthorized = 401, Forbidden = 403, NotFound = 404,
+    InternalServerError = 500
 }
 
 public class Response : IDisposable
@@ -83,17 +80,14 @@ internal static class Json
     static object Prepare(object value, HashSet<object> path)
     {
         var type = value?.GetType();
-        if (value == null || value is string || type.IsPrimitive && !(value is char) || type.IsEnum || value is decimal || value is Guid) return value;
+        if (value == null || value is string || type.IsPrimitive || type.IsEnum || value is decimal || value is Guid) return value;
         if (value is DateTime date) return date.ToString("o", CultureInfo.InvariantCulture);
-        if (value is DateTimeOffset || value is TimeSpan || value is Uri || value is char) return Convert.ToString(value, CultureInfo.InvariantCulture);
         if (value is DynamicDictionaryValue dynamicValue) return Prepare(dynamicValue.Value, path);
         if (!path.Add(value)) throw new InvalidOperationException("A circular reference was detected while serializing an object of type " + type.FullName + ".");
         try
         {
             var result = new Dictionary<string, object>();
-            if (value is DynamicDictionary dynamicDictionary)
-                foreach (var key in dynamicDictionary.Keys) result[CamelCase(key)] = Prepare(dynamicDictionary.RawValue(key), path);
-            else if (value is IDictionary dictionary)
+            if (value is IDictionary dictionary)
                 foreach (DictionaryEntry entry in dictionary) result[CamelCase(Convert.ToString(entry.Key, CultureInfo.InvariantCulture))] = Prepare(entry.Value, path);
             else if (value is IEnumerable list)
                 return list.Cast<object>().Select(item => Prepare(item, path)).ToList();

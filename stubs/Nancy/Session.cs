@@ -30,24 +30,20 @@ internal class NullSession : ISession
 internal class MemorySession : NullSession
 {
     public string Id;
-    public DateTime LastUsed = DateTime.UtcNow;
 }
 
 public static class CookieBasedSessions
 {
     const string CookieName = "_nsid";
     static readonly ConcurrentDictionary<string, MemorySession> Store = new();
-    static DateTime _nextSweep;
 
     // Objects stay in this process's memory as they are; the cookie holds a random id, set on the first write.
     public static void Enable(IPipelines pipelines)
     {
         pipelines.BeforeRequest.AddItemToStartOfPipeline(context =>
         {
-            Sweep();
             if (!context.Request.Cookies.TryGetValue(CookieName, out var id) || !Store.TryGetValue(id, out var session))
                 session = new MemorySession();
-            session.LastUsed = DateTime.UtcNow;
             context.Request.Session = session;
             return null;
         });
@@ -61,14 +57,5 @@ public static class CookieBasedSessions
             Store[session.Id] = session;
             context.Response.Cookies.Add(new NancyCookie(CookieName, session.Id));
         });
-    }
-
-    // Sessions unused for a day are dropped, checked at most every ten minutes.
-    static void Sweep()
-    {
-        if (DateTime.UtcNow < _nextSweep) return;
-        _nextSweep = DateTime.UtcNow.AddMinutes(10);
-        foreach (var pair in Store.Where(p => DateTime.UtcNow - p.Value.LastUsed > TimeSpan.FromDays(1)).ToList())
-            Store.TryRemove(pair.Key, out _);
     }
 }

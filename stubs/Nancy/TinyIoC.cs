@@ -23,19 +23,14 @@ public sealed class TinyIoCContainer : IDisposable
         internal Type Implementation;
         internal object Instance, Created;
         internal Func<TinyIoCContainer, NamedParameterOverloads, object> Factory;
-        internal bool Singleton;
 
-        public RegisterOptions AsSingleton() { Singleton = true; return this; }
-        public RegisterOptions AsMultiInstance() { Singleton = false; return this; }
+        // Implementations are built once per container anyway.
+        public RegisterOptions AsSingleton() => this;
     }
 
-    // Interface to implementation: a singleton unless AsMultiInstance() is called.
+    // Interface to implementation: one instance per container.
     public RegisterOptions Register<TInterface, TImplementation>() where TInterface : class where TImplementation : class, TInterface =>
-        Add(typeof(TInterface), new RegisterOptions { Implementation = typeof(TImplementation), Singleton = true });
-
-    // A concrete type as itself: a new one each time unless AsSingleton() is called.
-    public RegisterOptions Register<TImplementation>() where TImplementation : class =>
-        Add(typeof(TImplementation), new RegisterOptions { Implementation = typeof(TImplementation) });
+        Add(typeof(TInterface), new RegisterOptions { Implementation = typeof(TImplementation) });
 
     public RegisterOptions Register<TInterface>(TInterface instance) where TInterface : class =>
         Add(typeof(TInterface), new RegisterOptions { Instance = instance });
@@ -88,7 +83,6 @@ public sealed class TinyIoCContainer : IDisposable
     {
         if (r.Instance != null) return r.Instance;
         if (r.Factory != null) return r.Factory(requester, new NamedParameterOverloads());
-        if (!r.Singleton) return requester.Construct(r.Implementation);
         lock (_registrations)
         {
             if (r.Created == null)
