@@ -23,13 +23,6 @@ namespace Npgsql
         <FixedLength DefaultValue=""false"" Constant=""true"" />
       </FacetDescriptions>
     </Type>
-    <Type Name=""varchar"" PrimitiveTypeKind=""String"">
-      <FacetDescriptions>
-        <MaxLength Minimum=""1"" Maximum=""10485760"" DefaultValue=""10485760"" Constant=""false"" />
-        <Unicode DefaultValue=""true"" Constant=""true"" />
-        <FixedLength DefaultValue=""false"" Constant=""true"" />
-      </FacetDescriptions>
-    </Type>
     <Type Name=""timestamp"" PrimitiveTypeKind=""DateTime"">
       <FacetDescriptions>
         <Precision Minimum=""0"" Maximum=""6"" DefaultValue=""6"" Constant=""false"" />
@@ -75,9 +68,6 @@ namespace Npgsql
                     return TypeUsage.CreateDefaultTypeUsage(edm);
                 case "text":
                     return TypeUsage.CreateStringTypeUsage(edm, true, false);
-                case "varchar":
-                    var length = IntFacet(storeType, MaxLengthFacetName);
-                    return length.HasValue ? TypeUsage.CreateStringTypeUsage(edm, true, false, length.Value) : TypeUsage.CreateStringTypeUsage(edm, true, false);
                 case "timestamp":
                     return TypeUsage.CreateDateTimeTypeUsage(edm, (byte?)IntFacet(storeType, PrecisionFacetName));
                 case "numeric":
@@ -97,10 +87,7 @@ namespace Npgsql
             switch (kind)
             {
                 case PrimitiveTypeKind.String:
-                    var length = IntFacet(edmType, MaxLengthFacetName);
-                    return length.HasValue
-                        ? TypeUsage.CreateStringTypeUsage(Store("varchar"), true, false, length.Value)
-                        : TypeUsage.CreateStringTypeUsage(Store("text"), true, false);
+                    return TypeUsage.CreateStringTypeUsage(Store("text"), true, false);
                 case PrimitiveTypeKind.Decimal:
                     var precision = IntFacet(edmType, PrecisionFacetName);
                     var scale = IntFacet(edmType, ScaleFacetName);

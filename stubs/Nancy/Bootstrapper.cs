@@ -149,7 +149,7 @@ public class DefaultNancyBootstrapper : INancyBootstrapper
             Response response => response,
             HttpStatusCode status => status,
             string html => html,
-            _ => new DefaultResponseFormatter(module).AsJson(result)
+            _ => new DefaultResponseFormatter().AsJson(result)
         };
     }
 

@@ -29,12 +29,6 @@ public class DynamicDictionary : DynamicObject
         result = new DynamicDictionaryValue(RawValue(binder.Name));
         return true;
     }
-
-    public override bool TrySetMember(SetMemberBinder binder, object value)
-    {
-        this[binder.Name] = value;
-        return true;
-    }
 }
 
 public class DynamicDictionaryValue : DynamicObject

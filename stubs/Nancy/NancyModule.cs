@@ -20,7 +20,7 @@ public abstract class NancyModule
         Post = new RouteBuilder("POST", this);
         Put = new RouteBuilder("PUT", this);
         Delete = new RouteBuilder("DELETE", this);
-        Response = new DefaultResponseFormatter(this);
+        Response = new DefaultResponseFormatter();
     }
 
     public NancyContext Context { get; set; }
@@ -90,7 +90,6 @@ public class AfterPipeline
 {
     List<Action<NancyContext>> _items = new();
 
-    public void AddItemToStartOfPipeline(Action<NancyContext> item) => _items.Insert(0, item);
     public void AddItemToEndOfPipeline(Action<NancyContext> item) => _items.Add(item);
 
     internal void Invoke(NancyContext context) => _items.ForEach(item => item(context));

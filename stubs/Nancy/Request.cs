@@ -49,7 +49,6 @@ public class Request
     {
         Method = (method ?? "GET").ToUpperInvariant();
         RawPath = string.IsNullOrEmpty(path) ? "/" : path;
-        Path = Uri.UnescapeDataString(RawPath);
         queryString = (queryString ?? "").TrimStart('?');
         Url = new Url { Path = RawPath, Query = queryString.Length > 0 ? "?" + queryString : "" };
         Headers = new RequestHeaders(headers);
@@ -71,7 +70,6 @@ public class Request
     }
 
     public string Method { get; }
-    public string Path { get; }
     internal string RawPath { get; }
     public Url Url { get; }
     public dynamic Query { get; set; }

@@ -51,14 +51,10 @@ public class Response : IDisposable
 
 public interface IResponseFormatter
 {
-    NancyContext Context { get; }
 }
 
 internal class DefaultResponseFormatter : IResponseFormatter
 {
-    readonly NancyModule _module;
-    public DefaultResponseFormatter(NancyModule module) => _module = module;
-    public NancyContext Context => _module?.Context;
 }
 
 public static class FormatterExtensions

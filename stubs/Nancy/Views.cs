@@ -1,6 +1,5 @@
 // Stand-in for Nancy 1.x written for this project: only the members it calls. A small subset of the Super Simple View Engine.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -8,10 +7,10 @@ using System.Net;
 
 namespace Nancy;
 
-// Renders <base dir>/Views/<name>.sshtml: @Model.X, @!Model.X (HTML-encoded), @If.Model.X / @IfNot.Model.X ... @EndIf (not nested).
+// Renders <base dir>/Views/<name>.sshtml: @Model.X, @!Model.X (HTML-encoded), @If.Model.X ... @EndIf (not nested).
 internal static class ViewEngine
 {
-    static readonly Regex Conditional = new(@"@If(Not)?\.Model((?:\.\w+)+);?(.*?)@EndIf;?", RegexOptions.Singleline);
+    static readonly Regex Conditional = new(@"@If\.Model((?:\.\w+)+);?(.*?)@EndIf;?", RegexOptions.Singleline);
     static readonly Regex Substitution = new(@"@(!?)Model((?:\.\w+)*)(?!\w);?");
 
     public static Response Render(string viewName, object model)
@@ -22,8 +21,8 @@ internal static class ViewEngine
 
         var html = Conditional.Replace(File.ReadAllText(file), m =>
         {
-            var truthy = TryGet(model, m.Groups[2].Value, out var value) && (value is bool b ? b : value != null);
-            return truthy != (m.Groups[1].Value == "Not") ? m.Groups[3].Value : "";
+            var truthy = TryGet(model, m.Groups[1].Value, out var value) && (value is bool b ? b : value != null);
+            return truthy ? m.Groups[2].Value : "";
         });
         return Substitution.Replace(html, m =>
         {
@@ -33,22 +32,15 @@ internal static class ViewEngine
         });
     }
 
-    // Follows a dotted path through properties, fields or dictionary keys; false when a name is missing.
+    // Follows a dotted path through properties; false when a name is missing.
     static bool TryGet(object model, string path, out object value)
     {
         value = model;
         foreach (var name in path.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
         {
-            if (value is IDictionary<string, object> dictionary)
-            {
-                if (!dictionary.TryGetValue(name, out value)) return false;
-                continue;
-            }
-            const BindingFlags flags = BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase;
-            var property = value?.GetType().GetProperty(name, flags);
-            var field = property == null ? value?.GetType().GetField(name, flags) : null;
-            if (property == null && field == null) return false;
-            value = property != null ? property.GetValue(value, null) : field.GetValue(value);
+            var property = value?.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+            if (property == null) return false;
+            value = property.GetValue(value, null);
         }
         return true;
     }

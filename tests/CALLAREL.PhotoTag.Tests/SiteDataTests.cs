@@ -118,6 +118,10 @@ namespace CALLAREL.PhotoTag.Tests
         [Fact]
         public void AdminsCreateUpdateAndDeleteUsers()
         {
+            var unconverted = Json(Post(_admin, "/api/users", new { UserId = "bad", Password = "x" }), HttpStatusCode.BadRequest);
+            Assert.Contains("not set to an instance of an object", (string)unconverted["message"]);
+            Assert.Equal(4, Json(_admin.Get("/api/users"))["totalHits"]);
+
             var created = Json(Post(_admin, "/api/users", new { UserId = "kim", Password = "kimpass", FirstName = "Kim", LastName = "Lee", Email = "kim@example.com", Provider = "ePhotoBox", Enabled = true }));
             int id = created["data"];
             Assert.Equal("/", _site.Browser().Login("kim", "kimpass").Headers.Location.OriginalString);

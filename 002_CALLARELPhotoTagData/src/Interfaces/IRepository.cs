@@ -15,14 +15,10 @@ namespace CALLAREL.PhotoTag.Data.Interfaces
         IAppLog AppLogger { get; set; }
 
         RepositoryResultList<T> GetAll();
-        RepositoryResultList<T> GetAll(params string[] includes);
-        RepositoryResultList<T> GetAll(PagingCriteria paging);
-        RepositoryResultList<T> GetAll(PagingCriteria paging, params string[] includes);
 
         RepositoryResultList<T> Find(Expression<Func<T, bool>> filter);
         RepositoryResultList<T> Find(Expression<Func<T, bool>> filter, params string[] includes);
         RepositoryResultList<T> Find(Expression<Func<T, bool>> filter, PagingCriteria paging);
-        RepositoryResultList<T> Find(Expression<Func<T, bool>> filter, PagingCriteria paging, params string[] includes);
 
         RepositoryResultSingle<T> Single(Expression<Func<T, bool>> filter);
         RepositoryResultSingle<T> Single(Expression<Func<T, bool>> filter, params string[] includes);

@@ -238,9 +238,10 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
 							returnCode = HttpStatusCode.InternalServerError ;
 							result.Message = response.Message;
 						}
+
+						result.FromRepositoryResult(response);
 					}
 
-					result.FromRepositoryResult(response);
 					// AppUserId is returned as Data, so it is read after Add has run.
 					result.Data = entity != null ? (object) entity.AppUserId : null;
 				}
