@@ -102,6 +102,7 @@ namespace CALLAREL.PhotoTag.Tests
         public void AdminsListSearchAndReadUsers()
         {
             Assert.Equal(4, Json(_admin.Get("/api/users"))["totalHits"]);
+            Json(Post(_admin, "/api/users", new { UserId = "nomail", Password = "pw9", FirstName = "No", Provider = "ePhotoBox", Enabled = true }));
             Assert.Equal(new object[] { "mdoe" }, Field(Json(_admin.Get("/api/users/search/google"))["data"], "userId"));
             var mary = Json(_admin.Get("/api/users/2"))["data"];
             Assert.Equal(new object[] { "Mary", "Google", "********" }, new[] { mary["firstName"], mary["provider"], mary["password"] });
@@ -144,6 +145,8 @@ namespace CALLAREL.PhotoTag.Tests
             var wrong = Json(Post(owner, "/api/users/changePassword", new { CurrentPassword = "nope", NewPassword = "mine1" }));
             Assert.Equal(new object[] { false, "Incorrect password" }, new[] { wrong["success"], wrong["message"] });
             Assert.True(Json(Post(owner, "/api/users/changePassword", new { CurrentPassword = "reset1", NewPassword = "mine1" }))["success"]);
+            var same = Json(Post(owner, "/api/users/changePassword", new { CurrentPassword = "mine1", NewPassword = "mine1" }));
+            Assert.Equal(new object[] { false, "Password cannot be the same as previous password." }, new[] { same["success"], same["message"] });
             Assert.Equal("/", _site.Browser().Login("jsmith", "mine1").Headers.Location.OriginalString);
         }
 
@@ -182,6 +185,7 @@ namespace CALLAREL.PhotoTag.Tests
             Assert.Equal(new[] { 3 }, PhotoIds("/api/photos/search/?keywords=the%20dog&type=All"));
             Assert.Equal(new[] { 3 }, PhotoIds("/api/photos/search/?keywords=%22family%20dog%22"));
             Assert.Equal(new[] { 2, 1 }, PhotoIds("/api/photos/search/?keywords=1/2014-3/2014"));
+            Assert.Empty(PhotoIds("/api/photos/search/?keywords=2/2014"));
             Assert.Equal(new[] { 2, 1 }, PhotoIds("/api/photos/search/?keywords=&start=2&count=2"));
             Assert.Equal(HttpStatusCode.BadRequest, _admin.Get("/api/photos/search/?keywords=x&type=Fuzzy").StatusCode);
         }

@@ -50,11 +50,11 @@ namespace CALLAREL.PhotoTag.Data.Repositories
                 Expression<Func<AppUser, bool>> filter = PredicateBuilder.False<AppUser>();
                 // build filter expressions
                 filter = filter.Or(u => keyword == "");
-                // Matching is case-insensitive because both sides are upper-cased. A null name
-                // throws when the compiled filter runs in memory.
-                filter = filter.Or(u => u.FirstName.ToUpper().Contains(keywordUpper));
-                filter = filter.Or(u => u.LastName.ToUpper().Contains(keywordUpper));
-                filter = filter.Or(u => u.Email.ToUpper().Contains(keywordUpper));
+                // Matching is case-insensitive because both sides are upper-cased. A missing name
+                // or email reads as empty, since the compiled filter runs in memory.
+                filter = filter.Or(u => (u.FirstName ?? "").ToUpper().Contains(keywordUpper));
+                filter = filter.Or(u => (u.LastName ?? "").ToUpper().Contains(keywordUpper));
+                filter = filter.Or(u => (u.Email ?? "").ToUpper().Contains(keywordUpper));
                 filter = filter.Or(u => u.UserId.ToUpper().Contains(keywordUpper));
                 string[] names = Enum.GetNames(typeof(PhotoTag.Domain.AuthOrgin));
                 for (int i = 0; i < names.Length; i++)

@@ -385,11 +385,10 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
         {
             message = "";
 
-            // CreateHash produces a new hash from the plain password, and it is compared to the
-            // stored hash with plain string equality.
+            // A hash is salted, so the new password is checked against the stored hash.
             string hashPassword = PasswordHash.CreateHash(passwordInfo.NewPassword);
 
-            if (hashPassword == user.Password)
+            if (PasswordHash.ValidatePassword(passwordInfo.NewPassword, user.Password))
             {
                 message = "Password cannot be the same as previous password.";
                 return false;

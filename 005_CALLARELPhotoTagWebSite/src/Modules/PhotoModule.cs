@@ -205,7 +205,7 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
             {
                 type = SearchType.Date;
                 dates[0] = keywords;
-                dates[1] = adate.AddMonths(1).AddMinutes(-1).ToShortDateString(); ;
+                dates[1] = keywords;
             }
             else if (keywords.Contains("-"))
             {
