@@ -57,6 +57,7 @@ namespace CALLAREL.PhotoTag.Data
         /// </summary>
         public UnitOfWork(bool validateEntitiesOnSave, bool useDiscreteRepositories)
         {
+            Validate = validateEntitiesOnSave;
             if (useDiscreteRepositories == true)
             {
                 Context = null;
@@ -64,7 +65,6 @@ namespace CALLAREL.PhotoTag.Data
             else
             {
                 Context = new PhotoTagEntities();
-                Validate = validateEntitiesOnSave;
                 Context.Configuration.ValidateOnSaveEnabled = Validate;
             }
             Actions = new List<IDataAction>();

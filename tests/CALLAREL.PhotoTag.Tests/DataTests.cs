@@ -1,9 +1,12 @@
 using System.Collections.Generic;
+using System.Configuration;
+using System.Data.Entity.Validation;
 using System.Linq;
 using CALLAREL.PhotoTag.Data;
 using CALLAREL.PhotoTag.Data.Helpers;
 using CALLAREL.PhotoTag.Data.Repositories;
 using CALLAREL.PhotoTag.Domain;
+using CALLAREL.PhotoTag.WebSite.Infrastructure;
 using Xunit;
 
 namespace CALLAREL.PhotoTag.Tests
@@ -15,6 +18,14 @@ namespace CALLAREL.PhotoTag.Tests
     public class DataTests
     {
         public DataTests() { Seed.Run(); }
+
+        /// <summary>
+        /// A context on the configured server, but on a database that does not exist.
+        /// </summary>
+        private static PhotoTagEntities Unreachable()
+        {
+            return new PhotoTagEntities(ConfigurationManager.ConnectionStrings["PhotoTagEntities"].ConnectionString.Replace("Database=phototag", "Database=missing"));
+        }
 
         [Fact]
         public void SystemVariablesAreStoredAsText()
@@ -50,6 +61,10 @@ namespace CALLAREL.PhotoTag.Tests
             Assert.Contains("Lake", names);
             Assert.Contains("River", names);
             Assert.DoesNotContain("Sea", names);
+
+            var validating = new UnitOfWork(true, true);
+            validating.AddAction(new sysdiagram { principal_id = 1 }, DataActions.Add);
+            Assert.IsType<DbEntityValidationException>(Assert.Throws<RepositoryException>(() => validating.Save()).InnerException);
         }
 
         [Fact]
@@ -69,6 +84,14 @@ namespace CALLAREL.PhotoTag.Tests
 
             Assert.Equal("/photos/2014", new DirectoryRepository().GetAll("PhotoFiles").PhotoTagEntities.Single().Path);
             Assert.Equal(4, new PhotoFileRepository().Find(f => f.DirectoryId == 1).PhotoTagEntities.Count());
+
+            Assert.Equal(new[] { 3, 2, 1 }, new PhotoRepository().SearchPhotos("").PhotoTagEntities.Select(p => p.PhotoId));
+            Assert.Equal(new[] { 2, 1 }, new PhotoRepository().SearchPhotos("Beach", SearchType.Exact).PhotoTagEntities.Select(p => p.PhotoId));
+
+            using (var manager = new WebRepositoryManager(null))
+                manager.GetRepository<TagRepository, Tag>(false, true, false).Add(new Tag { TagName = "Unsaved" });
+            Assert.Equal(3, new TagRepository().GetRecordCount());
+            Assert.False(new TagRepository(Unreachable(), false).GetTagStats().NoErrors);
         }
 
         [Fact]
@@ -102,6 +125,7 @@ namespace CALLAREL.PhotoTag.Tests
             var repository = new AppUserRepository();
             Assert.Equal(new[] { "jsmith", "newbie", "pending" }, repository.SearchUsers("!Admin").PhotoTagEntities.Select(u => u.UserId));
             Assert.Equal(4, repository.SearchUsers().PhotoTagEntities.Count());
+            Assert.False(new AppUserRepository(Unreachable(), false).SearchUsers("doe").NoErrors);
         }
     }
 }

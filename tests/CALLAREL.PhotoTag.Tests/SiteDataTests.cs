@@ -46,6 +46,19 @@ namespace CALLAREL.PhotoTag.Tests
             return names.Cast<string>().ToArray();
         }
 
+        /// <summary>
+        /// The same browser closed and opened again: cookies without an expiry (the session's)
+        /// are gone, the remember-me cookie stays.
+        /// </summary>
+        private Browser Reopen(Browser browser)
+        {
+            var reopened = _site.Browser();
+            foreach (Cookie cookie in browser.Cookies.GetCookies(_site.BaseUri))
+                if (cookie.Expires != System.DateTime.MinValue)
+                    reopened.Cookies.Add(_site.BaseUri, cookie);
+            return reopened;
+        }
+
         private HttpResponseMessage Post(Browser browser, string path, object body) { return browser.Send("POST", path, body); }
 
         private HttpResponseMessage Put(Browser browser, string path, object body) { return browser.Send("PUT", path, body); }
@@ -96,6 +109,10 @@ namespace CALLAREL.PhotoTag.Tests
             var right = Post(browser, "/account/changePassword", new Dictionary<string, string> { { "CurrentPassword", Seed.Password }, { "NewPassword", "fresh1" } });
             Assert.Equal("/", right.Headers.Location.OriginalString);
             Assert.Equal("/", _site.Browser().Login("newbie", "fresh1").Headers.Location.OriginalString);
+
+            browser.Login("newbie", "fresh1", rememberMe: true);
+            var again = Post(Reopen(browser), "/account/changePassword", new Dictionary<string, string> { { "CurrentPassword", "fresh1" }, { "NewPassword", "fresh2" } });
+            Assert.Equal("/", again.Headers.Location.OriginalString);
         }
 
         [Fact]
@@ -144,7 +161,8 @@ namespace CALLAREL.PhotoTag.Tests
             Assert.Equal("/", owner.Login("jsmith", "reset1").Headers.Location.OriginalString);
             var wrong = Json(Post(owner, "/api/users/changePassword", new { CurrentPassword = "nope", NewPassword = "mine1" }));
             Assert.Equal(new object[] { false, "Incorrect password" }, new[] { wrong["success"], wrong["message"] });
-            Assert.True(Json(Post(owner, "/api/users/changePassword", new { CurrentPassword = "reset1", NewPassword = "mine1" }))["success"]);
+            owner.Login("jsmith", "reset1", rememberMe: true);
+            Assert.True(Json(Post(Reopen(owner), "/api/users/changePassword", new { CurrentPassword = "reset1", NewPassword = "mine1" }))["success"]);
             var same = Json(Post(owner, "/api/users/changePassword", new { CurrentPassword = "mine1", NewPassword = "mine1" }));
             Assert.Equal(new object[] { false, "Password cannot be the same as previous password." }, new[] { same["success"], same["message"] });
             Assert.Equal("/", _site.Browser().Login("jsmith", "mine1").Headers.Location.OriginalString);
@@ -186,6 +204,7 @@ namespace CALLAREL.PhotoTag.Tests
             Assert.Equal(new[] { 3 }, PhotoIds("/api/photos/search/?keywords=%22family%20dog%22"));
             Assert.Equal(new[] { 2, 1 }, PhotoIds("/api/photos/search/?keywords=1/2014-3/2014"));
             Assert.Empty(PhotoIds("/api/photos/search/?keywords=2/2014"));
+            Assert.Equal(new[] { 2, 1 }, PhotoIds("/api/photos/search/?keywords=1/2014-3/2014-2015"));
             Assert.Equal(new[] { 2, 1 }, PhotoIds("/api/photos/search/?keywords=&start=2&count=2"));
             Assert.Equal(HttpStatusCode.BadRequest, _admin.Get("/api/photos/search/?keywords=x&type=Fuzzy").StatusCode);
         }

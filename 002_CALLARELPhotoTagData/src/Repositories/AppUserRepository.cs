@@ -83,9 +83,8 @@ namespace CALLAREL.PhotoTag.Data.Repositories
                 }
                                 
                 // Without StartRecord and TakeCount set in the criteria, the page settings keep
-                // their default values.
+                // their default values. A failed Find keeps its error flag and message.
                 res = Find(filter, new PagingCriteria() { SortBy = "FirstName", SortDirection = "Asc" });
-                res.NoErrors = true;                
             }
             catch (Exception ex)
             {

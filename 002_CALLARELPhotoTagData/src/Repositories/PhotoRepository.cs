@@ -49,6 +49,9 @@ namespace CALLAREL.PhotoTag.Data.Repositories
         {
             var results = new RepositoryResultList<Photo>();
 
+            // Without paging criteria the defaults are used, which take every match.
+            pagingCriteria = pagingCriteria ?? new PagingCriteria();
+
             // empty search, we just return one page of records
             if (string.IsNullOrEmpty(keywords) || keywords.ToUpper() == "[NONE]")
             {
@@ -185,8 +188,8 @@ namespace CALLAREL.PhotoTag.Data.Repositories
             // this code needs to eventually get typed as more like a "Services project" type of artifact.
             if (results.NoErrors)
             {
-                // Only Any and All lists hold every match, so only they are paged here. With null
-                // paging, the full list is returned.
+                // Only Any and All lists hold every match, so only they are paged here. The default
+                // paging returns the full list.
                 if (pagingCriteria != null && ( ( searchType == SearchType.All ) || ( searchType == SearchType.Any) ) )
                 {
                     var pagedPhotos = new RepositoryResultList<Photo>();

@@ -27,8 +27,8 @@ namespace CALLAREL.PhotoTag.Data.Repositories
     {
 
         /// <summary>
-        /// Backing field for Validate. It changes only when a context exists, so it can differ from
-        /// the context's own ValidateOnSaveEnabled if the context is configured elsewhere.
+        /// Backing field for Validate. It changes only when a context exists; while one exists,
+        /// Validate reads the context's own ValidateOnSaveEnabled.
         /// </summary>
         bool _validate = false;
 
@@ -145,8 +145,9 @@ namespace CALLAREL.PhotoTag.Data.Repositories
         /// <param name="autoSave">If true changes to entities are automatically persisted on SaveChanges() calls.</param>
         public void Initialize(bool enableProxies = true, bool enableLazyLoading = true, bool validateOnSave = true, bool autoSave = true)
         {
-            // A new context replaces _ctx without disposing the previous one. Anything tracked by
+            // A new context replaces _ctx, and the previous one is disposed. Anything tracked by
             // the old context is no longer reachable through this repository.
+            if (_ctx != null) _ctx.Dispose();
             _ctx = new PhotoTagEntities();
             Initialize(_ctx, enableProxies, enableLazyLoading, validateOnSave, autoSave);
         }
@@ -162,7 +163,9 @@ namespace CALLAREL.PhotoTag.Data.Repositories
         public void Initialize(PhotoTagEntities dataContext, bool enableProxies = true, bool enableLazyLoading = true, bool validateOnSave = true, bool autoSave = true)
         {
             // The settings below are applied to the given context, so they also affect any other
-            // code holding it.
+            // code holding it. A different context held before, such as the one a constructor
+            // created, is disposed.
+            if (_ctx != null && _ctx != dataContext) _ctx.Dispose();
             _ctx = dataContext;
             _ctx.Configuration.ProxyCreationEnabled = enableProxies;
             _ctx.Configuration.LazyLoadingEnabled = enableLazyLoading;
@@ -888,7 +891,7 @@ namespace CALLAREL.PhotoTag.Data.Repositories
         /// </summary>
         public bool Validate
         {
-            get { return _validate; }
+            get { return _ctx != null ? _ctx.Configuration.ValidateOnSaveEnabled : _validate; }
             set
             {
                 // While there is no context, the assignment is ignored and the getter keeps the
@@ -1003,7 +1006,7 @@ namespace CALLAREL.PhotoTag.Data.Repositories
         /// <returns></returns>
         public static bool TestDatabaseConnection(bool throwException)
         {
-            // A fresh context is created and never disposed here. This is separate from any
+            // A fresh context is created and disposed here. This is separate from any
             // repository's own context.
             var ctx = new PhotoTagEntities();
 
@@ -1021,6 +1024,10 @@ namespace CALLAREL.PhotoTag.Data.Repositories
                     throw;
 
                 return false;
+            }
+            finally
+            {
+                ctx.Dispose();
             }
 
             return true;

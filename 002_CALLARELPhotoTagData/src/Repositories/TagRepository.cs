@@ -38,7 +38,8 @@ namespace CALLAREL.PhotoTag.Data.Repositories
                             SearchName = g.Key.TagSearchName,
                             Count = g.Count(),
                         })
-                    .OrderBy(t => t.Name);
+                    .OrderBy(t => t.Name)
+                    .ToList();
                 }
                 else
                 {
@@ -56,7 +57,8 @@ namespace CALLAREL.PhotoTag.Data.Repositories
                             SearchName = g.Key.TagSearchName,
                             Count = g.Count(),
                         })
-                    .OrderBy(t => t.Name);
+                    .OrderBy(t => t.Name)
+                    .ToList();
                 }
 
                 result.NoErrors = true;

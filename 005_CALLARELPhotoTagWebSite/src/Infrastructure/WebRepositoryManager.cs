@@ -23,7 +23,7 @@ namespace CALLAREL.PhotoTag.WebSite.Infrastructure
         {
             T repository = new T();
             repository.AppLogger = _appLog; 
-            repository.Initialize(_dataContext, false, false, true, true);
+            repository.Initialize(_dataContext, false, enableLazyLoading, validateOnSave, autoSave);
             return repository;
         }
       

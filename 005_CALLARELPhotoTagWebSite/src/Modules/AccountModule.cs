@@ -248,9 +248,9 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
 
                     PasswordChange passwordInfo = this.Bind();
 
-                    // Reads the user stored in session by LoginAndRedirect, so this relies on the
-                    // session outliving the sign-in request.
-                    WebAppUser currentUser = (WebAppUser)(this.Request.Session["AppUser"]);
+                    // Reads the user stored in session by LoginAndRedirect; once that session is gone
+                    // (a remembered sign-in), the user that forms authentication mapped is used.
+                    WebAppUser currentUser = (WebAppUser)(this.Request.Session["AppUser"]) ?? (WebAppUser)this.Context.CurrentUser;
 
                     //Get server instance of AppUser (i.e. use EntityFramework)
                     userResult = _appUserRepository.Single(u => u.WebUserId == currentUser.WebUserId);

@@ -277,7 +277,7 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
 				else
 				{
 					//user is changing own password
-					var currentUser = (WebAppUser) Request.Session["AppUser"];
+					var currentUser = (WebAppUser) Request.Session["AppUser"] ?? (WebAppUser) Context.CurrentUser;
 					var appUserResponse = _appUserRepository.Single(u => u.WebUserId == currentUser.WebUserId);
 					// The stored value is a hash, so the current password is checked with
 					// ValidatePassword rather than compared directly.

@@ -118,8 +118,8 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
 
             Get["/api/photos"] = parameters =>
             {
-                int start = (!Request.Query.start.HasValue) ? 1 : (int)(Request.Query.start);
-                int count = (!Request.Query.count.HasValue) ? 100 : (int)(Request.Query.count);
+                int start = (!Request.Query.start.HasValue) ? 1 : ((string)Request.Query.start).IsInteger() ? (int)(Request.Query.start) : 0;
+                int count = (!Request.Query.count.HasValue) ? 100 : ((string)Request.Query.count).IsInteger() ? (int)(Request.Query.count) : 0;
 
                 Dto.DataListResult<Photo, Dto.Photo> results = new Dto.DataListResult<Photo, Dto.Photo>();
                 HttpStatusCode ResultCode = HttpStatusCode.OK;
@@ -210,7 +210,7 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
             else if (keywords.Contains("-"))
             {
                 int dateindex = 1;
-                foreach (var aDate in keywords.Split('-'))
+                foreach (var aDate in keywords.Split('-').Take(2))
                 {
                     var parts = aDate.Split('/');
                     string tryDate = null;

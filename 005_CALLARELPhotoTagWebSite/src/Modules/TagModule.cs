@@ -445,10 +445,14 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
                     _tagRepository.Add(newTag);
 
                     // TagId is read from the entity after Add, so it is only meaningful if the
-                    // repository fills in the generated key. If the lookup above reports errors,
-                    // the id is left at 0.
+                    // repository fills in the generated key. A failed Add throws.
                     tag.Id = newTag.TagId;
                 }
+            }
+            else
+            {
+                // A failed lookup stops the update, as a failed Add does.
+                throw new System.InvalidOperationException(searchRep.Message);
             }
         }
         #endregion
