@@ -190,7 +190,7 @@ namespace CALLAREL.PhotoTag.Data.Repositories
             {
                 // Only Any and All lists hold every match, so only they are paged here. The default
                 // paging returns the full list.
-                if (pagingCriteria != null && ( ( searchType == SearchType.All ) || ( searchType == SearchType.Any) ) )
+                if ( ( searchType == SearchType.All ) || ( searchType == SearchType.Any) )
                 {
                     var pagedPhotos = new RepositoryResultList<Photo>();
 
