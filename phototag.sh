@@ -20,12 +20,12 @@ as_postgres() { su postgres -c "psql -v ON_ERROR_STOP=1 -qtAc \"$1\""; }
 export PGPASSWORD=phototag
 db() { psql -h 127.0.0.1 -U phototag -d phototag -v ON_ERROR_STOP=1 -qtA "$@"; }
 [ "$(db -c "SELECT to_regclass('public.\"Photo\"') IS NOT NULL")" = t ] ||
-  db -f 002_CALLARELPhotoTagData/Schema/PhotoTag.sql >/dev/null
+  db -f CALLAREL.PhotoTag.Data/Schema/PhotoTag.sql >/dev/null
 
 case "${1:-test}" in
   test) dotnet test PhotoTag.slnx ;;
   start)
     dotnet build PhotoTag.slnx -v q -nologo
-    exec mono 005_CALLARELPhotoTagWebSite/bin/Debug/net48/CALLAREL.PhotoTag.WebSite.exe ;;
+    exec mono CALLAREL.PhotoTag.WebSite/bin/Debug/net48/CALLAREL.PhotoTag.WebSite.exe ;;
   *) echo "usage: $0 test|start" >&2; exit 2 ;;
 esac
