@@ -1,4 +1,3 @@
-using System;
 using CALLAREL.PhotoTag.Data.Repositories;
 
 namespace CALLAREL.PhotoTag.Dto
@@ -45,7 +44,7 @@ namespace CALLAREL.PhotoTag.Dto
         {
             if (resultSingle.HasValue)
             {
-                T2 dto = typeof(T2).IsValueType ? new T2() : Activator.CreateInstance<T2>();
+                T2 dto = new T2();
 
                 dto.FromEntity(resultSingle.Entity, includes);
 

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace CALLAREL.PhotoTag.Dto
@@ -7,19 +6,19 @@ namespace CALLAREL.PhotoTag.Dto
     {
         public static List<T2> BuildList<T1, T2>(IEnumerable<T1> entities, params string [] includes) where T2 : IDto<T1>, new()
         {
-            List<T2> dt2List = new List<T2>();
+            List<T2> dtos = new List<T2>();
 
             if (entities != null)
             {
                 foreach (T1 entity in entities)
                 {
-                    T2 dt2 = typeof(T2).IsValueType ? new T2() : Activator.CreateInstance<T2>();
-                    dt2.FromEntity(entity, includes);
-                    dt2List.Add(dt2);
+                    T2 dto = new T2();
+                    dto.FromEntity(entity, includes);
+                    dtos.Add(dto);
                 }
             }
 
-            return dt2List;
+            return dtos;
         }
     }
 }

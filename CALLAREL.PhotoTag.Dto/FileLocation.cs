@@ -43,12 +43,12 @@ namespace CALLAREL.PhotoTag.Dto
             ImageType = t;
         }
 
-        public FileLocation(int patician, PhotoImageType imageType, string fileName) : this()
+        public FileLocation(int partician, PhotoImageType imageType, string fileName) : this()
         {
             CheckFileName(fileName);
-            CheckPartician(patician);
+            CheckPartician(partician);
 
-            Partician = patician;
+            Partician = partician;
             FileName = fileName;
 
             ImageType = imageType;
@@ -60,9 +60,9 @@ namespace CALLAREL.PhotoTag.Dto
 
         public PhotoImageType ImageType { get; set; }
 
-        private void CheckPartician(int patician)
+        private void CheckPartician(int partician)
         {
-            if (patician < 1 || patician > 1000)
+            if (partician < 1 || partician > 1000)
             {
                 throw new ArgumentException("Invalid partician number.", "partician");
             }

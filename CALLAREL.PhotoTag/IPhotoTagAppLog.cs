@@ -3,7 +3,7 @@ using CALLAREL.Contracts;
 namespace CALLAREL.PhotoTag
 {
 	/// <summary>
-	/// This interface defines behavior for a PhotoTag Sitea based Application Log.
+	/// This interface defines behavior for a PhotoTag site based Application Log.
 	/// </summary>
 	public interface IPhotoTagAppLog : IAppLog
 	{

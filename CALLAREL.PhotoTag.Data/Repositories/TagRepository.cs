@@ -28,7 +28,7 @@ namespace CALLAREL.PhotoTag.Data.Repositories
                     result.PhotoTagEntities = Context.Set<Tag>()
                     .SelectMany(t => t.Photos.DefaultIfEmpty(),
                         (t, p) => new { t, p })
-                        .Where(@t1 => @t1.p.WebFilesReady == true)
+                        .Where(pair => pair.p.WebFilesReady == true)
                         .GroupBy(g => new { g.t.TagId, g.t.TagName, g.t.TagSearchName },
                             gt => new { gt.t })
                         .Select(g => new TagStat
@@ -46,8 +46,8 @@ namespace CALLAREL.PhotoTag.Data.Repositories
                     result.PhotoTagEntities = Context.Set<Tag>()
                     .SelectMany(t => t.Photos.DefaultIfEmpty(),
                         (t, p) => new { t, p })
-                        .Where(@t1 => @t1.p.WebFilesReady == true && (@t1.t.TagSearchName.ToUpper().Contains(keyword.ToUpper())))
-                        .OrderBy(@t1 => @t1.t.TagName)
+                        .Where(pair => pair.p.WebFilesReady == true && (pair.t.TagSearchName.ToUpper().Contains(keyword.ToUpper())))
+                        .OrderBy(pair => pair.t.TagName)
                         .GroupBy(g => new { g.t.TagId, g.t.TagName, g.t.TagSearchName },
                             gt => new { gt.t })
                         .Select(g => new TagStat

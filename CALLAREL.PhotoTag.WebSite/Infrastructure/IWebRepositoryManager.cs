@@ -10,6 +10,6 @@ namespace CALLAREL.PhotoTag.WebSite.Infrastructure
         /// T needs a parameterless constructor. By default lazy loading is off, and validation and
         /// auto-save are on.
         /// </summary>
-        T GetRepository<T, E>(bool enableLazyLoading = false, bool validateOnSave = true, bool autoSave = true) where T : CALLAREL.PhotoTag.Data.Interfaces.IRepository<E>, new();
+        T GetRepository<T, E>(bool enableLazyLoading = false, bool validateOnSave = true, bool autoSave = true) where T : IRepository<E>, new();
     }
 }

@@ -63,7 +63,7 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
                 string accountLockedOutMessage = "Login attempts exceeded. Please try again later.";
                 string message = invalidCredentialsMessage;
 
-                ///Check to see if a locked out account or IP number.
+                // Check to see if a locked out account or IP number.
                 if (FailedLogins.TooManyFailedLogins(this.Request.ClientIPAddress(), loginParams.Username))
                 {
                     message = accountLockedOutMessage;

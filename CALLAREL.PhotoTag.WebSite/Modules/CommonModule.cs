@@ -20,15 +20,13 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
             //  Get Application Stats
             this.Get["/api/stats"] = parameters =>
             {
-                HttpStatusCode statusCode = HttpStatusCode.OK;
-                
                 int photoCount = this._photoRepository.GetActiveRecordCount();
 
                 return Response.AsJson<AppStats>(new AppStats()
                 {
                     PhotoCount = photoCount
                 },
-                statusCode);
+                HttpStatusCode.OK);
             };
 
             this.Get["/api/user"] = parameters =>
@@ -89,9 +87,7 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
             //  Say Hello
             this.Get["/api/ping"] = parameters =>
             {
-                HttpStatusCode statusCode = HttpStatusCode.OK;
-
-                return Response.AsJson(new { Message = "echo" }, statusCode);
+                return Response.AsJson(new { Message = "echo" }, HttpStatusCode.OK);
             };
         }
         #endregion

@@ -198,10 +198,10 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
 
         static string AdjustForDatedSearch(string keywords, ref SearchType type)
         {
-            DateTime adate;
+            DateTime parsedDate;
             var dates = new string[] { null, null };
 
-            if (DateTime.TryParse(keywords, out adate))
+            if (DateTime.TryParse(keywords, out parsedDate))
             {
                 type = SearchType.Date;
                 dates[0] = keywords;
@@ -210,26 +210,26 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
             else if (keywords.Contains("-"))
             {
                 int dateindex = 1;
-                foreach (var aDate in keywords.Split('-').Take(2))
+                foreach (var datePart in keywords.Split('-').Take(2))
                 {
-                    var parts = aDate.Split('/');
+                    var parts = datePart.Split('/');
                     string tryDate = null;
                     if (parts.Length == 3 && parts[0].IsInteger() && parts[1].IsInteger() && parts[2].IsInteger())
                     {
-                        if (DateTime.TryParse(aDate, out adate))
+                        if (DateTime.TryParse(datePart, out parsedDate))
                         {
-                            dates[dateindex - 1] = aDate;
+                            dates[dateindex - 1] = datePart;
                         }
                     }
                     else if (parts.Length == 2 && parts[0].IsInteger() && parts[1].IsInteger())
                     {
                         tryDate = string.Format("{0}/1/{1}", parts[0], parts[1]);
-                        if (DateTime.TryParse(tryDate, out adate)) dates[dateindex - 1] = tryDate;
+                        if (DateTime.TryParse(tryDate, out parsedDate)) dates[dateindex - 1] = tryDate;
                     }
                     else if (parts.Length == 1 && parts[0].IsInteger())
                     {
                         tryDate = string.Format("1/1/{0}", parts[0]);
-                        if (DateTime.TryParse(tryDate, out adate)) dates[dateindex - 1] = tryDate;
+                        if (DateTime.TryParse(tryDate, out parsedDate)) dates[dateindex - 1] = tryDate;
                     }
                     dateindex++;
                 }

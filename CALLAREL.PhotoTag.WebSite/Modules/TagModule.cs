@@ -416,7 +416,7 @@ namespace CALLAREL.PhotoTag.WebSite.Modules
 
         #endregion
 
-        #region Support Methos
+        #region Support Methods
 
         /// <summary>
         /// Resolves a tag sent by name only to an id. An existing tag whose name matches regardless
