@@ -1,7 +1,7 @@
 namespace CALLAREL.PhotoTag.Data
 {
     /// <summary>
-    /// Used in unit of work to pass data enums and set the type of action we want performed in an implementation of IDataAction (DataActionRepository);
+    /// Used in unit of work to pass data enums and set the type of action we want performed in an implementation of IDataAction (DataAction);
     /// </summary>
     public enum DataActions
     {
