@@ -147,9 +147,7 @@ namespace CALLAREL.PhotoTag.Data.Repositories
         {
             // A new context replaces _ctx, and the previous one is disposed. Anything tracked by
             // the old context is no longer reachable through this repository.
-            if (_ctx != null) _ctx.Dispose();
-            _ctx = new PhotoTagEntities();
-            Initialize(_ctx, enableProxies, enableLazyLoading, validateOnSave, autoSave);
+            Initialize(new PhotoTagEntities(), enableProxies, enableLazyLoading, validateOnSave, autoSave);
         }
 
         /// <summary>
